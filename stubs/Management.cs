@@ -5,7 +5,7 @@ using System.Linq;
 using System.Text.RegularExpressions;
 
 namespace System.Management {
-  public static class Tsv {
+  static class Tsv {
     public static List<Dictionary<string,string>> Read(string f){ var l=File.ReadAllLines(f); var h=l[0].Split('\t'); return l.Skip(1).Select(x=>x.Split('\t')).Select(v=>h.Select((n,i)=>new{n,i}).ToDictionary(p=>p.n,p=>p.i<v.Length?v[p.i]:"")).ToList(); }
     public static void Write(string f,List<Dictionary<string,string>> r){ File.WriteAllLines(f,new[]{File.ReadAllLines(f)[0]}.Concat(r.Select(d=>string.Join("\t",d.Values)))); }
     public static bool Meets(Dictionary<string,string> r,string where){ return Regex.Split(where,@"\s+and\s+",RegexOptions.IgnoreCase).Select(t=>t.Split('=')).All(p=>r[p[0].Trim()]==p[1].Trim().Trim('\'')); }

@@ -9,7 +9,7 @@ class Type { public static System.Type GetTypeFromProgID(string prog,bool throwO
 
 namespace Microsoft.Update {
   public class UpdateColl:List<Update> { public Update Item(int i){ return this[i]; } }
-  public class Update { public Dictionary<string,string> r; public bool Downloaded; public Update InstallationBehavior=>this;
+  public class Update { internal Dictionary<string,string> r; internal bool Downloaded; public Update InstallationBehavior=>this;
     public string Title=>r["Title"]; public string DriverHardwareID=>r["DriverHardwareID"]; public bool EulaAccepted=>r["EulaAccepted"]=="1"; public bool CanRequestUserInput=>r["CanRequestUserInput"]=="1"; }
   public class Result { public int ResultCode=2; public UpdateColl Updates; public bool RebootRequired; }
   public class Session { public string ClientApplicationID; public bool Online,AllowSourcePrompts; public UpdateColl Updates;
